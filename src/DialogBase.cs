@@ -29,7 +29,7 @@ public class DialogBase : MonoBehaviour
 		okBtn.interactable = true;
 	}
 
-	protected void Show()
+	public void Show()
 	{
 		if (!IsVisible())
 		{

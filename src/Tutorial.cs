@@ -11,8 +11,10 @@ public class Tutorial : MonoBehaviour {
 		Welcome,
 		Main,
 		Scan,
+		Formation = Scan,
 		Team,
 		TeamFree,
+		Upgrade = TeamFree,
 		Name,
 	}
 

@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+[CollectionDefinition("engine")]
+public class EngineCollection {
+}
+
+/// <summary>
+/// Test helpers: data folders, the server stand-in on a free loopback port, hosts.
+/// </summary>
+public static class Harness {
+	static string server;
+
+	public static string NewDir() {
+		string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	/// <summary>
+	/// One server for the whole run, seeded so answers repeat.
+	/// </summary>
+	public static string Server() {
+		if (server == null) {
+			var l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			GameServer.Start(port, 7);
+			server = "http://127.0.0.1:" + port + "/";
+		}
+		return server;
+	}
+}
