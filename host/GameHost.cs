@@ -33,9 +33,8 @@ public class GameHost
 		Engine.log = line => output.AppendLine(line);
 		Application.persistentDataPath = dataDir;
 		UnityEngine.Random.InitState(seed);
-		if (fb != null) {
-			FB.SetUser(fb, friends);
-		}
+		// Always set, so a host made after another starts with no user when fb is null.
+		FB.SetUser(fb, friends);
 		scenes = new Scenes(serverUrl);
 		Engine.sceneBuilder = scenes.Build;
 	}
@@ -226,9 +225,9 @@ public class GameHost
 			Print(string.Format("boxunit {0} {1} at {2} {3}", bu.gameObject.name, u != null ? u.unitName : "?", p.x, p.y));
 		}
 		foreach (Unit u in Live<Unit>()) {
-			// Units inside a box entry are listed with the entry above.
-			if (u.GetComponentInParent<BoxUnit>() == null) {
-				Vector3 p = ScreenPoint(u.transform.position);
+			// Units inside a box entry are listed with the entry above; off-screen ones are left out.
+			Vector3 p = ScreenPoint(u.transform.position);
+			if (u.GetComponentInParent<BoxUnit>() == null && p.x >= 0 && p.x <= 1280 && p.y >= 0 && p.y <= 720) {
 				Print(string.Format("unit {0} {1} at {2} {3}", u.id, u.unitName, p.x, p.y));
 			}
 		}

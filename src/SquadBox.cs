@@ -417,7 +417,7 @@ public class SquadBox : MonoBehaviour {
             Unit dragUnit = unitSelected;
             // The box unit is selected again before the clone is destroyed, so the marker does not
             // go with the clone.
-            Select(boxUnit.GetComponentInChildren<Unit>());
+            Select(boxUnit.GetComponentInChildren<Unit>(true));
             boxUnit.transform.position = dragUnit.transform.position;
             // Unparented first, which also takes it out of FindChild lookups.
             dragUnit.transform.SetParent(null);

@@ -215,7 +215,7 @@ public class StageEditor : MonoBehaviour {
 			var unit = unitSelected;
 			// The marker moves back to the box entry before the clone that carries it is
 			// destroyed.
-			Select(boxUnit.GetComponentInChildren<Unit>());
+			Select(boxUnit.GetComponentInChildren<Unit>(true));
 			unit.transform.SetParent(null);
 			Destroy(unit.gameObject);
 			boxUnit.gameObject.SetActive(true);
