@@ -203,7 +203,7 @@ public class GameHost
 	}
 
 	/// <summary>
-	/// Prints the loaded scenes, then the shown texts, buttons, input fields and units.
+	/// Prints the loaded scenes, then the shown texts, buttons, input fields, units and the ad orb.
 	/// </summary>
 	void Screen()
 	{
@@ -223,6 +223,10 @@ public class GameHost
 			Unit u = bu.GetComponentInChildren<Unit>();
 			Vector3 p = ScreenPoint(bu.transform.position);
 			Print(string.Format("boxunit {0} {1} at {2} {3}", bu.gameObject.name, u != null ? u.unitName : "?", p.x, p.y));
+		}
+		foreach (GetTouch orb in Live<GetTouch>()) {
+			Vector3 p = ScreenPoint(orb.transform.position);
+			Print(string.Format("orb at {0} {1}", p.x, p.y));
 		}
 		foreach (Unit u in Live<Unit>()) {
 			// Units inside a box entry are listed with the entry above; off-screen ones are left out.

@@ -160,7 +160,7 @@ public class Prefabs
 	public static StageData[] Stages()
 	{
 		int[][] kindsOf = {
-			new[] { 0, 1 },
+			new[] { 0 },
 			new[] { 2, 0 },
 			new[] { 1, 4, 0, 5 },
 			new[] { 4, 2, 3, 9 },

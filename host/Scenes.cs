@@ -135,9 +135,11 @@ public class Scenes
 		Make.Obj("Tutorial").AddComponent<Tutorial>();
 	}
 
-	global::Plane Background(global::Plane.Mode mode, float scrollSpeed)
+	Plane Background(Plane.Mode mode, float scrollSpeed)
 	{
-		global::Plane plane = Make.Obj("Plane").AddComponent<global::Plane>();
+		Plane plane = Make.Obj("Plane").AddComponent<Plane>();
+		// Far behind everything else, so a press on a box unit never picks a background one.
+		plane.transform.position = new Vector3(0f, 0f, 20f);
 		plane.mode = mode;
 		plane.bgObjs = p.bgObjs;
 		plane.bgSmallObjs = p.bgSmallObjs;
@@ -148,7 +150,7 @@ public class Scenes
 	void Main()
 	{
 		Camera();
-		Background(global::Plane.Mode.Basic, -0.3f);
+		Background(Plane.Mode.Basic, -0.3f);
 
 		Transform root = Canvas("Main");
 		Main main = root.gameObject.AddComponent<Main>();
@@ -207,7 +209,7 @@ public class Scenes
 		box.marginLeft = marginLeft;
 		box.preBoxUnit = p.boxUnit;
 		box.preSelection = p.selection;
-		if (mode != global::MonBox.Mode.Result) {
+		if (mode != MonBox.Mode.Result) {
 			box.unitDlg = UnitDlg();
 		}
 		return box;
@@ -223,7 +225,7 @@ public class Scenes
 		squad.preBoxUnit = p.boxUnit;
 		squad.preSelection = p.selection;
 		// The right half: the screen is 17.8 world units wide.
-		MonBox box = Box("MonBox", null, global::MonBox.Mode.Component, global::MonBox.ColType.Specified, 4, 8.9f);
+		MonBox box = Box("MonBox", null, MonBox.Mode.Component, MonBox.ColType.Specified, 4, 8.9f);
 
 		Transform ui = Canvas("Canvas");
 		squad.backBtn = Make.Button("Exit", ui, 60f, 40f, squad.Exit);
@@ -235,8 +237,8 @@ public class Scenes
 	void MonBoxScene()
 	{
 		Camera();
-		Background(global::Plane.Mode.MonBox, -0.3f);
-		MonBox box = Box("MonBox", null, global::MonBox.Mode.Roster, global::MonBox.ColType.Fill, 2, 0f);
+		Background(Plane.Mode.MonBox, -0.3f);
+		MonBox box = Box("MonBox", null, MonBox.Mode.Roster, MonBox.ColType.Fill, 2, 0f);
 
 		Transform ui = Canvas("Canvas");
 		box.backBtn = Make.Button("Exit", ui, 60f, 40f, box.Exit);
@@ -251,7 +253,7 @@ public class Scenes
 	void Result()
 	{
 		Camera();
-		MonBox box = Box("MonBox", null, global::MonBox.Mode.Result, global::MonBox.ColType.Fill, 2, 0f);
+		MonBox box = Box("MonBox", null, MonBox.Mode.Result, MonBox.ColType.Fill, 2, 0f);
 		box.backBtn = Make.Button("Exit", Canvas("Canvas"), 60f, 40f, box.Exit);
 	}
 
@@ -280,7 +282,7 @@ public class Scenes
 
 		// The formation editor, shown by GameFloor in edit modes; its box sits at the left edge.
 		GameObject ed = Make.Obj("StageEditor");
-		MonBox box = Box("MonBox", ed.transform, global::MonBox.Mode.Component, global::MonBox.ColType.Specified, 2, 0f);
+		MonBox box = Box("MonBox", ed.transform, MonBox.Mode.Component, MonBox.ColType.Specified, 2, 0f);
 		StageEditor editor = ed.AddComponent<StageEditor>();
 		editor.preSelection = p.selection;
 		editor.trashBtn = Make.Button("Trash", ed.transform, 60f, 40f, editor.Trash);
