@@ -10,9 +10,9 @@ public class Play {
 	public readonly GameHost host;
 	public string log;
 
-	public Play(string dir = null, string fb = null, string friends = null) {
+	public Play(string dir = null, string fb = null, string friends = null, string server = null) {
 		this.dir = dir ?? Harness.NewDir();
-		host = new GameHost(this.dir, Harness.Server(), 1, fb, friends);
+		host = new GameHost(this.dir, server ?? Harness.Server(), 1, fb, friends);
 		log = host.Start();
 	}
 
@@ -61,6 +61,7 @@ public class Play {
 	/// </summary>
 	public static Play NewAccount(string name, string fb = null, string friends = null) {
 		Play p = new Play(null, fb, friends);
+		p.TapUntil("text Msg: Touch to start");
 		p.Run("tap 640 360");
 		p.TapUntil("button Scan on");
 		p.Run("click Scan");
