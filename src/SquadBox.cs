@@ -428,6 +428,7 @@ public class SquadBox : MonoBehaviour {
         }
 
         ListUnits();
+        monBox.ListUnits();
     }
 
     void Reset() {
