@@ -23,17 +23,24 @@ public static class Harness {
 	}
 
 	/// <summary>
-	/// One server for the whole run, seeded so answers repeat.
+	/// The server that new games talk to, seeded so answers repeat.
 	/// </summary>
 	public static string Server() {
 		if (server == null) {
-			var l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			GameServer.Start(port, 7);
-			server = "http://127.0.0.1:" + port + "/";
+			NewServer();
 		}
 		return server;
+	}
+
+	/// <summary>
+	/// A fresh server with no accounts, for tests that need to know every lobby opponent.
+	/// </summary>
+	public static void NewServer() {
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		GameServer.Start(port, 7);
+		server = "http://127.0.0.1:" + port + "/";
 	}
 }
