@@ -5,9 +5,8 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	// Orthographic, 1280 x 720 pixels, 2 * orthographicSize world units high, centred on its object.
+	// Orthographic, 1280 x 720 pixels, 10 world units high, centred on its object.
 	public class Camera : Behaviour {
-		public float orthographicSize = 5f;
 		public int pixelWidth { get { return 1280; } }
 		public int pixelHeight { get { return 720; } }
 
@@ -22,7 +21,7 @@ namespace UnityEngine {
 			}
 		}
 
-		float UnitsPerPixel { get { return orthographicSize * 2f / pixelHeight; } }
+		float UnitsPerPixel { get { return 5f * 2f / pixelHeight; } }
 
 		public Vector3 ScreenToWorldPoint(Vector3 p) {
 			Vector3 c = transform.position;
@@ -37,21 +36,8 @@ namespace UnityEngine {
 		}
 	}
 
-	public class Renderer : Component {
-		[SerializeField] bool m_Enabled = true;
-		public int sortingOrder;
+	public class SpriteRenderer : Component {
 		public string sortingLayerName = "Default";
-
-		public bool enabled {
-			get { return m_Enabled; }
-			set { m_Enabled = value; }
-		}
-	}
-
-	public class SpriteRenderer : Renderer {
-		public Sprite sprite;
-		public Color color = Color.white;
-		public bool flipX;
 	}
 
 	public struct AnimatorStateInfo {
@@ -67,7 +53,6 @@ namespace UnityEngine {
 	public class Animator : Behaviour {
 		public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
 		public float stateLength = 0.5f;
-		[NonSerialized] Dictionary<string, bool> bools = new Dictionary<string, bool>();
 		[NonSerialized] double stateEnd = -1;
 
 		public void SetTrigger(string name) {
@@ -75,11 +60,6 @@ namespace UnityEngine {
 		}
 
 		public void SetBool(string name, bool value) {
-			bools[name] = value;
-		}
-
-		public bool GetBool(string name) {
-			return bools.TryGetValue(name, out bool v) && v;
 		}
 
 		internal override void Tick() {
@@ -99,37 +79,19 @@ namespace UnityEngine {
 
 	public class ParticleSystem : Component {
 		public float duration = 1f;
-		[NonSerialized] bool playing;
-		[NonSerialized] double startAt;
 
 		public void Play() {
-			playing = true;
-			startAt = Engine.time;
 		}
-
-		public void Stop() {
-			playing = false;
-		}
-
-		public bool isPlaying { get { return playing && Engine.time - startAt < duration; } }
 	}
 
 	// Play reports "music NAME" through Engine.log.
 	public class AudioSource : Behaviour {
 		public AudioClip clip;
 		public bool loop;
-		[NonSerialized] bool playing;
 
 		public void Play() {
-			playing = true;
 			Engine.log?.Invoke("music " + (clip == null ? "" : clip.name));
 		}
-
-		public void Stop() {
-			playing = false;
-		}
-
-		public bool isPlaying { get { return playing; } }
 	}
 
 	public class AudioClip : Object {
@@ -138,22 +100,10 @@ namespace UnityEngine {
 		}
 	}
 
-	public class Sprite : Object {
-		public Sprite() {
-		}
-
-	}
-
 	public class Texture : Object {
-		public int width;
-		public int height;
 	}
 
 	public class Texture2D : Texture {
-		public Texture2D(int width, int height) {
-			this.width = width;
-			this.height = height;
-		}
 	}
 
 	public class TextAsset : Object {

@@ -111,15 +111,6 @@ namespace UnityEngine {
 			StopDead();
 		}
 
-		// Sends OnApplicationPause(paused) to every active behaviour.
-		public static void Pause(bool paused) {
-			foreach (Component c in Snapshot()) {
-				if (c is MonoBehaviour mb && c.go.activeInHierarchy) {
-					Send(mb, "OnApplicationPause", paused);
-				}
-			}
-		}
-
 		// One frame: requests finish, time, input, Start, Update, triggers, coroutines, Invoke,
 		// tweens, animators, Destroy, then scene loads.
 		public static void Frame() {
@@ -444,10 +435,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public class YieldInstruction {
-	}
-
-	public sealed class Coroutine : YieldInstruction {
+	public sealed class Coroutine {
 		internal MonoBehaviour owner;
 		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object wait;
@@ -456,7 +444,7 @@ namespace UnityEngine {
 		internal bool done;
 	}
 
-	public sealed class WaitForSeconds : YieldInstruction {
+	public sealed class WaitForSeconds {
 		internal float seconds;
 
 		public WaitForSeconds(float seconds) {
@@ -467,13 +455,11 @@ namespace UnityEngine {
 	public static class Time {
 		public static float deltaTime { get { return 1f / 30f; } }
 		public static float time { get { return (float)Engine.time; } }
-		public static int frameCount { get { return Engine.frame; } }
 	}
 
 	public enum TouchPhase {
 		Began,
 		Moved,
-		Stationary,
 		Ended,
 		Canceled
 	}
@@ -481,14 +467,13 @@ namespace UnityEngine {
 	public struct Touch {
 		public int fingerId;
 		public Vector2 position;
-		public Vector2 deltaPosition;
 		public TouchPhase phase;
 	}
 
 	// Mouse only; the host sets the pointer before each frame.
 	public static class Input {
 		static Vector3 mousePos;
-		static bool pressed, prevPressed, down, up, held;
+		static bool pressed, prevPressed, down, held;
 
 		public static void SetMouse(Vector3 screenPos, bool pressed) {
 			mousePos = screenPos;
@@ -497,14 +482,13 @@ namespace UnityEngine {
 
 		internal static void BeginFrame() {
 			down = pressed && !prevPressed;
-			up = !pressed && prevPressed;
 			held = pressed;
 			prevPressed = pressed;
 		}
 
 		internal static void Clear() {
 			mousePos = Vector3.zero;
-			pressed = prevPressed = down = up = held = false;
+			pressed = prevPressed = down = held = false;
 		}
 
 		public static bool touchSupported { get { return false; } }
@@ -523,10 +507,6 @@ namespace UnityEngine {
 
 		public static bool GetMouseButtonDown(int button) {
 			return button == 0 && down;
-		}
-
-		public static bool GetMouseButtonUp(int button) {
-			return button == 0 && up;
 		}
 	}
 }

@@ -7,13 +7,10 @@ using UnityEngine;
 
 namespace Facebook.Unity {
 	public delegate void InitDelegate();
-	public delegate void HideUnityDelegate(bool isUnityShown);
 	public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
 	public enum HttpMethod {
-		GET,
-		POST,
-		DELETE
+		GET
 	}
 
 	public interface IResult {
@@ -23,7 +20,6 @@ namespace Facebook.Unity {
 	}
 
 	public interface ILoginResult : IResult {
-		AccessToken AccessToken { get; }
 	}
 
 	public interface IGraphResult : IResult {
@@ -34,7 +30,6 @@ namespace Facebook.Unity {
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
 		public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
-		public AccessToken AccessToken { get; set; }
 		public Texture2D Texture { get; set; }
 	}
 
@@ -80,7 +75,7 @@ namespace Facebook.Unity {
 			AccessToken.CurrentAccessToken = null;
 		}
 
-		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null) {
+		public static void Init(InitDelegate onInitComplete = null, string authResponse = null) {
 			IsInitialized = true;
 			onInitComplete?.Invoke();
 		}
@@ -92,7 +87,6 @@ namespace Facebook.Unity {
 			} else {
 				IsLoggedIn = true;
 				AccessToken.CurrentAccessToken = new AccessToken { UserId = userId };
-				r.AccessToken = AccessToken.CurrentAccessToken;
 				r.ResultDictionary["user_id"] = userId;
 			}
 			callback?.Invoke(r);
@@ -114,7 +108,7 @@ namespace Facebook.Unity {
 				}
 				r.ResultDictionary["data"] = data;
 			} else if (path.EndsWith("/picture")) {
-				r.Texture = new Texture2D(50, 50);
+				r.Texture = new Texture2D();
 			} else {
 				r.Error = "Unsupported query: " + query;
 			}

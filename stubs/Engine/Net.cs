@@ -19,17 +19,14 @@ namespace UnityEngine {
 		}
 	}
 
-	public class WWW : IDisposable {
+	public class WWW {
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		readonly Task task;
 		volatile bool finished;
 		string err;
 		string body;
 
-		public string url { get; private set; }
-
 		public WWW(string url, WWWForm form) {
-			this.url = url;
 			task = Post(url, form);
 			Engine.requests.Add(this);
 		}
@@ -62,8 +59,5 @@ namespace UnityEngine {
 		// Null on success, else "<code> <reason>" or the failure's message.
 		public string error { get { return finished ? err : null; } }
 		public string text { get { return finished ? body ?? "" : ""; } }
-
-		public void Dispose() {
-		}
 	}
 }

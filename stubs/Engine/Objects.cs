@@ -71,16 +71,8 @@ namespace UnityEngine {
 			return Cloner.Clone(original, parent, false, null);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
-			return Cloner.Clone(original, parent, worldPositionStays, null);
-		}
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
 			return Cloner.Clone(original, null, true, new Pose(position, rotation));
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
-			return Cloner.Clone(original, parent, true, new Pose(position, rotation));
 		}
 
 		public static void Destroy(Object obj) {
@@ -149,13 +141,7 @@ namespace UnityEngine {
 		}
 
 		public Transform transform { get { return tr; } }
-		public GameObject gameObject { get { return this; } }
-		public bool activeSelf { get { return active; } }
 		public bool activeInHierarchy { get { return active && (tr.parent == null || tr.parent.gameObject.activeInHierarchy); } }
-
-		public bool CompareTag(string t) {
-			return tag == t;
-		}
 
 		public void SetActive(bool value) {
 			if (value == active) {
@@ -256,11 +242,6 @@ namespace UnityEngine {
 
 		public Transform transform { get { return go.transform; } }
 
-		public string tag {
-			get { return go.tag; }
-			set { go.tag = value; }
-		}
-
 		public override string name {
 			get { return go.name; }
 			set { go.name = value; }
@@ -268,10 +249,6 @@ namespace UnityEngine {
 
 		public T GetComponent<T>() {
 			return go.GetComponent<T>();
-		}
-
-		public T[] GetComponents<T>() {
-			return go.GetComponents<T>();
 		}
 
 		public T GetComponentInChildren<T>(bool includeInactive = false) {

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public class Collider2D : Behaviour {
-		public Vector2 offset;
-		public bool isTrigger;
-		internal Vector2 Center { get { return transform.TransformPoint(offset); } }
+		internal Vector2 Center { get { return transform.position; } }
 
 		internal virtual bool Contains(Vector2 p) {
 			return false;

@@ -44,25 +44,14 @@ namespace UnityEngine {
 		}
 
 		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
 		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
-
-		public static bool HasKey(string key) {
-			return Data.ContainsKey(key);
-		}
 
 		public static void DeleteKey(string key) {
 			if (Data.Remove(key)) {
 				Save();
 			}
-		}
-
-		public static void DeleteAll() {
-			Data.Clear();
-			Save();
 		}
 
 		public static void Save() {
@@ -108,10 +97,6 @@ namespace UnityEngine {
 		public static void LogError(object message) {
 			Log(message);
 		}
-
-		public static void LogWarning(object message) {
-			Log(message);
-		}
 	}
 
 	// Text resources: <AppContext.BaseDirectory>/Resources/<path>.<any extension>.
@@ -140,18 +125,6 @@ namespace UnityEngine {
 
 		public static T FromJson<T>(string json) {
 			return JsonConvert.DeserializeObject<T>(json, settings);
-		}
-
-		public static void FromJsonOverwrite(string json, object objectToOverwrite) {
-			JsonConvert.PopulateObject(json, objectToOverwrite, settings);
-		}
-
-		public static string ToJson(object obj) {
-			return JsonConvert.SerializeObject(obj, settings);
-		}
-
-		public static string ToJson(object obj, bool prettyPrint) {
-			return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
 		}
 
 		class FieldResolver : DefaultContractResolver {

@@ -1,9 +1,8 @@
 // Stand-in for UnityEngine.SceneManagement and AsyncOperation (plain engine stand-in for running
 // the game without Unity). A load happens after the current frame through Engine.sceneBuilder.
 namespace UnityEngine {
-	public class AsyncOperation : YieldInstruction {
+	public class AsyncOperation {
 		internal bool done;
-		public bool allowSceneActivation = true;
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : 0f; } }
 	}
@@ -22,10 +21,6 @@ namespace UnityEngine.SceneManagement {
 	public static class SceneManager {
 		public static void LoadScene(string sceneName) {
 			Engine.QueueLoad(sceneName, LoadSceneMode.Single);
-		}
-
-		public static void LoadScene(string sceneName, LoadSceneMode mode) {
-			Engine.QueueLoad(sceneName, mode);
 		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName) {

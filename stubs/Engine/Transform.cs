@@ -1,11 +1,10 @@
 // Stand-in for UnityEngine's Transform and RectTransform (plain engine stand-in for running the
 // game without Unity). World = parent world + parent lossy scale * local; rotation is only a value.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	public class Transform : Component, IEnumerable {
+	public class Transform : Component {
 		[SerializeField] Vector3 m_LocalPosition;
 		[SerializeField] Vector3 m_LocalScale = Vector3.one;
 		[SerializeField] Quaternion m_LocalRotation = Quaternion.identity;
@@ -20,11 +19,6 @@ namespace UnityEngine {
 		public Vector3 localScale {
 			get { return m_LocalScale; }
 			set { m_LocalScale = value; }
-		}
-
-		public Quaternion localRotation {
-			get { return m_LocalRotation; }
-			set { m_LocalRotation = value; }
 		}
 
 		public Vector3 lossyScale { get { return parentTr == null ? m_LocalScale : Vector3.Scale(parentTr.lossyScale, m_LocalScale); } }
@@ -139,10 +133,6 @@ namespace UnityEngine {
 
 		public void Rotate(Vector3 eulers) {
 			m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
-		}
-
-		public IEnumerator GetEnumerator() {
-			return children.ToArray().GetEnumerator();
 		}
 	}
 

@@ -9,10 +9,8 @@ namespace DG.Tweening {
 	public delegate void TweenCallback();
 
 	public enum Ease {
-		Unset,
 		Linear,
 		OutQuad,
-		InOutQuad,
 		OutQuint,
 		InBack,
 		OutElastic,
@@ -249,8 +247,6 @@ namespace DG.Tweening {
 				return p;
 			case Ease.OutQuad:
 				return (float)(1 - (1 - x) * (1 - x));
-			case Ease.InOutQuad:
-				return (float)(x < 0.5 ? 2 * x * x : 1 - Math.Pow(-2 * x + 2, 2) / 2);
 			case Ease.OutQuint:
 				return (float)(1 - Math.Pow(1 - x, 5));
 			case Ease.InBack:

@@ -9,14 +9,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine {
 	public enum TextAnchor {
 		UpperLeft,
-		UpperCenter,
-		UpperRight,
-		MiddleLeft,
-		MiddleCenter,
-		MiddleRight,
-		LowerLeft,
-		LowerCenter,
-		LowerRight
+		MiddleCenter
 	}
 }
 
@@ -43,14 +36,6 @@ namespace UnityEngine.Events {
 			calls.Add(call);
 		}
 
-		public void RemoveListener(UnityAction call) {
-			calls.Remove(call);
-		}
-
-		public void RemoveAllListeners() {
-			calls.Clear();
-		}
-
 		public void Invoke() {
 			foreach (UnityAction a in calls.ToArray()) {
 				a();
@@ -73,14 +58,6 @@ namespace UnityEngine.Events {
 			calls.Add(call);
 		}
 
-		public void RemoveListener(UnityAction<T0> call) {
-			calls.Remove(call);
-		}
-
-		public void RemoveAllListeners() {
-			calls.Clear();
-		}
-
 		public void Invoke(T0 arg0) {
 			foreach (UnityAction<T0> a in calls.ToArray()) {
 				a(arg0);
@@ -98,57 +75,38 @@ namespace UnityEngine.Events {
 }
 
 namespace UnityEngine.EventSystems {
-	public class UIBehaviour : MonoBehaviour {
+	public class EventSystem : MonoBehaviour {
 	}
 
-	public class EventSystem : UIBehaviour {
-	}
-
-	public class BaseEventData {
-		public BaseEventData(EventSystem eventSystem) {
-		}
-	}
-
-	public class PointerEventData : BaseEventData {
+	public class PointerEventData {
 		public Vector2 position;
 
-		public PointerEventData(EventSystem eventSystem) : base(eventSystem) {
+		public PointerEventData(EventSystem eventSystem) {
 		}
 	}
 
 	public struct RaycastResult {
-		public GameObject gameObject;
-	}
-
-	public abstract class BaseRaycaster : UIBehaviour {
-		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 	}
 }
 
 namespace UnityEngine.UI {
-	public class Graphic : UIBehaviour {
+	public class Graphic : MonoBehaviour {
 		public Color color = Color.white;
-		public bool raycastTarget = true;
-		public RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 
-	public class MaskableGraphic : Graphic {
-	}
-
-	public class Text : MaskableGraphic {
+	public class Text : Graphic {
 		public string text = "";
 		public TextAnchor alignment;
 	}
 
-	public class Image : MaskableGraphic {
-		public Sprite sprite;
+	public class Image : Graphic {
 	}
 
-	public class RawImage : MaskableGraphic {
+	public class RawImage : Graphic {
 		public Texture texture;
 	}
 
-	public class Selectable : UIBehaviour {
+	public class Selectable : MonoBehaviour {
 		public bool interactable = true;
 	}
 
@@ -168,22 +126,17 @@ namespace UnityEngine.UI {
 	}
 
 	public class Toggle : Selectable {
-		public class ToggleEvent : UnityEvent<bool> {
-		}
-
-		public bool isOn;
-		public ToggleEvent onValueChanged = new ToggleEvent();
 	}
 
 	// Hits the active, enabled graphics under this object whose screen rectangle holds the point,
 	// topmost (last in the hierarchy) first.
-	public class GraphicRaycaster : BaseRaycaster {
-		public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) {
+	public class GraphicRaycaster : MonoBehaviour {
+		public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) {
 			Graphic[] all = GetComponentsInChildren<Graphic>();
 			for (int i = all.Length - 1; i >= 0; i--) {
 				Graphic g = all[i];
-				if (g.enabled && g.raycastTarget && g.transform is RectTransform rt && rt.ScreenRect().Contains(eventData.position)) {
-					resultAppendList.Add(new RaycastResult { gameObject = g.gameObject });
+				if (g.enabled && g.transform is RectTransform rt && rt.ScreenRect().Contains(eventData.position)) {
+					resultAppendList.Add(new RaycastResult());
 				}
 			}
 		}
