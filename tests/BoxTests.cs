@@ -149,9 +149,7 @@ public class BoxTests {
 		long id = DataManager.LoadSquad()[0];
 		Assert.Contains(DataManager.LoadFormation(), ip => ip.id == id);
 		// In squad and formation.
-		p.Run("click MonBox");
-		p.Run("tap " + p.At("boxunit " + id));
-		p.Run("click Release");
+		TryRelease(p, id);
 		Assert.Contains(refused, p.Screen());
 		p.Run("click OK");
 		p.Run("click Exit");
@@ -161,9 +159,7 @@ public class BoxTests {
 		p.Run("click Switch");
 		p.Run("click Exit");
 		Assert.DoesNotContain(id, DataManager.LoadSquad());
-		p.Run("click MonBox");
-		p.Run("tap " + p.At("boxunit " + id));
-		p.Run("click Release");
+		TryRelease(p, id);
 		Assert.Contains(refused, p.Screen());
 		p.Run("click OK");
 		p.Run("click Exit");
@@ -173,9 +169,7 @@ public class BoxTests {
 		p.Run("click Trash");
 		p.Run("click Exit");
 		Assert.DoesNotContain(DataManager.LoadFormation(), ip => ip.id == id);
-		p.Run("click MonBox");
-		p.Run("tap " + p.At("boxunit " + id));
-		p.Run("click Release");
+		TryRelease(p, id);
 		string s = p.Screen();
 		Assert.Contains("text DialogText: Release Lv.", s);
 		Assert.Contains("button Cancel on", s);
@@ -186,6 +180,12 @@ public class BoxTests {
 		Assert.DoesNotContain(DataManager.LoadMonBox(), u => u.id == id);
 		Resync(p);
 		Assert.DoesNotContain(DataManager.LoadMonBox(), u => u.id == id);
+	}
+
+	static void TryRelease(Play p, long id) {
+		p.Run("click MonBox");
+		p.Run("tap " + p.At("boxunit " + id));
+		p.Run("click Release");
 	}
 
 	[Fact]

@@ -204,12 +204,7 @@ namespace DG.Tweening {
 		}
 
 		// loops -1: forever.
-		public static T SetLoops<T>(this T t, int loops) where T : Tween {
-			t.loops = loops;
-			return t;
-		}
-
-		public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween {
+		public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween {
 			t.loops = loops;
 			t.loopType = loopType;
 			return t;
