@@ -350,7 +350,6 @@ public class Scenes
 		Camera();
 		Transform root = Canvas("Visit");
 		Visit visit = root.gameObject.AddComponent<Visit>();
-		visit.msgTxt = Make.Text("Msg", root, 640f, 360f);
 		GameObject row = Make.Ui("FbItem", Make.Ui("FriendList", root, 640f, 560f, 800f, 480f).transform, 0f, 0f, 800f, 60f);
 		FbItem item = row.AddComponent<FbItem>();
 		item.icon = Make.Ui("Icon", row.transform, -360f, 0f, 50f, 50f).AddComponent<RawImage>();

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using Facebook.Unity;
 
 /// <summary>
@@ -14,7 +13,6 @@ public class Visit : MonoBehaviour {
 	private const long visitIntervalInSeconds = 24 * 3600;
 
 	public FbItem fbItem;
-	public Text msgTxt;
 	Transform content;
 	Dictionary<string, long> fightDic;
 	Dictionary<string, long> visitDic;
@@ -47,7 +45,6 @@ public class Visit : MonoBehaviour {
 	void Start() {
 		Global.instance.PlayBgm(BGM.Expe, true);
 
-		msgTxt.text = string.Empty;
 		content = fbItem.transform.parent;
 		fbItem.gameObject.SetActive(false);
 

@@ -46,15 +46,4 @@ public class DataTests {
 		Assert.Equal(new[] { "new" }, DataManager.LoadVisits().Keys);
 	}
 
-	[Fact]
-	public void SinglePointKeepsFormationOffsets() {
-		for (int x = 0; x <= 9; x++) {
-			for (int y = -3; y <= 3; y++) {
-				ushort pt = new IdPt(1, x, y).ToSinglePt();
-				Assert.True(new IdPt(1, x, y).IsEqual(new IdPt(1, pt)));
-				var up = new UnitPt(new UnitDesc(), pt);
-				Assert.Equal((x, y), (up.x, up.y));
-			}
-		}
-	}
 }

@@ -77,7 +77,7 @@ public class FightTests {
 		Assert.Contains("music Battle", s);
 		Assert.Equal(Global.PlayMode.Invade, Global.instance.playMode);
 		s = On.PlayOut(p, "Lobby");
-		Assert.Matches("text Title: (Victory|Defeat)", s);
+		Assert.Contains("text Title: Victory", s);
 		Assert.False(On.Row<LobbyItem>(r => r.nameTxt, "FtA").fightBtn.interactable);
 		string aId = DataManager.LoadLobby().l.First(o => o.n == "FtA").i;
 		Assert.InRange(Global.UnixTimeInSeconds() - DataManager.LoadFights()[aId], 0, 60);
@@ -204,6 +204,6 @@ public class FightTests {
 		Assert.Equal(Global.PlayMode.ChallOffence, Global.instance.playMode);
 		Assert.Contains("unit 1 Archer", s);
 		On.PlayOut(p, "Challenge");
-		Assert.InRange(PlayerPrefs.GetInt("stage", 0), 1, 2);
+		Assert.Equal(2, PlayerPrefs.GetInt("stage", 0));
 	}
 }

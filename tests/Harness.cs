@@ -35,12 +35,12 @@ public static class Harness {
 	/// <summary>
 	/// A fresh server with no accounts, for tests that need to know every lobby opponent.
 	/// </summary>
-	public static void NewServer() {
+	public static void NewServer(int seed = 7) {
 		var l = new TcpListener(IPAddress.Loopback, 0);
 		l.Start();
 		int port = ((IPEndPoint)l.LocalEndpoint).Port;
 		l.Stop();
-		GameServer.Start(port, 7);
+		GameServer.Start(port, seed);
 		server = "http://127.0.0.1:" + port + "/";
 	}
 }

@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// Job 4, the scan screen. The server owns the scan and its waits, so each test starts its own
-/// account; the catch roll comes from the seeded server and both outcomes are checked.
+/// account; the catch roll comes from the server's seed: seed 3 catches, seed 7 lets the unit escape.
 /// </summary>
 [Collection("engine")]
 public class ScanTests {
@@ -17,8 +17,9 @@ public class ScanTests {
 		return Global.UnixTimeInSeconds();
 	}
 
-	[Fact]
-	public void ScanThenCatchAddsTheUnitToBoxAndSquadOrItEscapes() {
+	// A new account on a fresh server whose seed decides the catch roll, on Hunt after a catch.
+	static (Play, List<long> box, List<long> squad, ScanData scan, string s) ScanAndCatch(int seed) {
+		Harness.NewServer(seed);
 		Play p = Play.NewAccount("Sam");
 		var box = DataManager.LoadMonBox().Select(u => u.id).ToList();
 		var squad = DataManager.LoadSquad();
@@ -30,25 +31,31 @@ public class ScanTests {
 		Assert.True(scan.chance > 0);
 		Assert.Contains("text Chance: " + (scan.chance / 10f) + "%", s);
 		Assert.Contains("unit 0 ", s);
-
 		p.Run("click Catch");
 		s = p.Screen();
 		Assert.Contains("button Catch off", s);
 		Assert.Contains("button Ignore off", s);
 		Assert.Equal(-1, DataManager.LoadScan().chance);
-		var after = DataManager.LoadMonBox();
-		if (after.Count == box.Count) {
-			// Escaped: the unit leaves the screen, nothing is added.
-			Assert.DoesNotContain("unit 0 ", s);
-			Assert.Equal(squad, DataManager.LoadSquad());
-		} else {
-			UnitDesc caught = Assert.Single(after, u => !box.Contains(u.id));
-			Assert.Equal(scan.unitId, caught.unitId);
-			Assert.Equal(squad.Append(caught.id), DataManager.LoadSquad());
-			Assert.Contains("unit 0 ", s);
-		}
+		return (p, box, squad, scan, s);
+	}
+
+	[Fact]
+	public void ACaughtUnitJoinsBoxAndSquad() {
+		var (p, box, squad, scan, s) = ScanAndCatch(3);
+		UnitDesc caught = Assert.Single(DataManager.LoadMonBox(), u => !box.Contains(u.id));
+		Assert.Equal(scan.unitId, caught.unitId);
+		Assert.Equal(squad.Append(caught.id), DataManager.LoadSquad());
+		Assert.Contains("unit 0 ", s);
 		p.Run("click Exit");
 		Assert.Contains("scenes: Main", p.Screen());
+	}
+
+	[Fact]
+	public void AnEscapedUnitLeavesAndNothingIsAdded() {
+		var (_, box, squad, _, s) = ScanAndCatch(7);
+		Assert.Equal(box, DataManager.LoadMonBox().Select(u => u.id));
+		Assert.Equal(squad, DataManager.LoadSquad());
+		Assert.DoesNotContain("unit 0 ", s);
 	}
 
 	[Fact]

@@ -295,7 +295,7 @@ namespace UnityEngine {
 			Coroutine c = new Coroutine();
 			c.owner = owner;
 			if (!owner.go.activeInHierarchy || owner.destroyed) {
-				log?.Invoke("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
+				log?.Invoke("no coroutine: " + owner.name + " is not active");
 				c.done = true;
 				return c;
 			}
@@ -498,7 +498,7 @@ namespace UnityEngine {
 		public static Touch[] touches { get { return new Touch[0]; } }
 
 		public static Touch GetTouch(int index) {
-			throw new ArgumentException("Index out of bounds.");
+			throw new ArgumentException("no touch " + index + ": the stand-in has a mouse only");
 		}
 
 		public static bool GetMouseButton(int button) {

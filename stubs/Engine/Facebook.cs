@@ -46,22 +46,16 @@ namespace Facebook.Unity {
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get; private set; }
 
-		// Stand-in only: the signed-in user (null id: nobody) and friends as (id, name).
-		public static void SetUser(string id, string name, IEnumerable<KeyValuePair<string, string>> friendList) {
-			userId = id;
-			userName = name;
-			friends = friendList == null ? new List<KeyValuePair<string, string>>() : new List<KeyValuePair<string, string>>(friendList);
-			ClearState();
-		}
-
 		// Stand-in only: "ID:NAME" of the user (null: nobody) and "ID:NAME,ID:NAME,..." friends.
 		public static void SetUser(string user, string friendList) {
-			List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
+			friends = new List<KeyValuePair<string, string>>();
 			foreach (string f in (friendList ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)) {
-				list.Add(Pair(f));
+				friends.Add(Pair(f));
 			}
 			KeyValuePair<string, string> me = Pair(user ?? "");
-			SetUser(user == null ? null : me.Key, me.Value, list);
+			userId = user == null ? null : me.Key;
+			userName = me.Value;
+			ClearState();
 		}
 
 		static KeyValuePair<string, string> Pair(string s) {
@@ -87,7 +81,6 @@ namespace Facebook.Unity {
 			} else {
 				IsLoggedIn = true;
 				AccessToken.CurrentAccessToken = new AccessToken { UserId = userId };
-				r.ResultDictionary["user_id"] = userId;
 			}
 			callback?.Invoke(r);
 		}

@@ -273,11 +273,11 @@ namespace UnityEngine {
 	}
 
 	public class Behaviour : Component {
-		[SerializeField] bool m_Enabled = true;
+		[SerializeField] bool isEnabled = true;
 
 		public bool enabled {
-			get { return m_Enabled; }
-			set { m_Enabled = value; }
+			get { return isEnabled; }
+			set { isEnabled = value; }
 		}
 
 	}
@@ -323,7 +323,7 @@ namespace UnityEngine {
 
 		public static T Clone<T>(T original, Transform parent, bool worldStays, Pose? pose) where T : Object {
 			if (original == null) {
-				throw new ArgumentException("The Object you want to instantiate is null.");
+				throw new ArgumentException("Instantiate: nothing to copy");
 			}
 			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
 			if (src == null) {

@@ -91,7 +91,7 @@ namespace UnityEngine {
 
 	public static class Debug {
 		public static void Log(object message) {
-			Engine.log?.Invoke(message == null ? "Null" : message.ToString());
+			Engine.log?.Invoke(message == null ? "null" : message.ToString());
 		}
 
 		public static void LogError(object message) {

@@ -5,32 +5,32 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public class Transform : Component {
-		[SerializeField] Vector3 m_LocalPosition;
-		[SerializeField] Vector3 m_LocalScale = Vector3.one;
-		[SerializeField] Quaternion m_LocalRotation = Quaternion.identity;
+		[SerializeField] Vector3 localPos;
+		[SerializeField] Vector3 localScl = Vector3.one;
+		[SerializeField] Quaternion localRot = Quaternion.identity;
 		[NonSerialized] Transform parentTr;
 		[NonSerialized] internal List<Transform> children = new List<Transform>();
 
 		public Vector3 localPosition {
-			get { return m_LocalPosition; }
-			set { m_LocalPosition = value; }
+			get { return localPos; }
+			set { localPos = value; }
 		}
 
 		public Vector3 localScale {
-			get { return m_LocalScale; }
-			set { m_LocalScale = value; }
+			get { return localScl; }
+			set { localScl = value; }
 		}
 
-		public Vector3 lossyScale { get { return parentTr == null ? m_LocalScale : Vector3.Scale(parentTr.lossyScale, m_LocalScale); } }
+		public Vector3 lossyScale { get { return parentTr == null ? localScl : Vector3.Scale(parentTr.lossyScale, localScl); } }
 
 		public Vector3 position {
-			get { return parentTr == null ? m_LocalPosition : parentTr.TransformPoint(m_LocalPosition); }
-			set { m_LocalPosition = parentTr == null ? value : parentTr.InverseTransformPoint(value); }
+			get { return parentTr == null ? localPos : parentTr.TransformPoint(localPos); }
+			set { localPos = parentTr == null ? value : parentTr.InverseTransformPoint(value); }
 		}
 
 		public Quaternion rotation {
-			get { return parentTr == null ? m_LocalRotation : parentTr.rotation * m_LocalRotation; }
-			set { m_LocalRotation = parentTr == null ? value : Quaternion.Inverse(parentTr.rotation) * value; }
+			get { return parentTr == null ? localRot : parentTr.rotation * localRot; }
+			set { localRot = parentTr == null ? value : Quaternion.Inverse(parentTr.rotation) * value; }
 		}
 
 		public Transform parent {
@@ -69,7 +69,7 @@ namespace UnityEngine {
 				position = wp;
 				rotation = wr;
 				Vector3 ps = p == null ? Vector3.one : p.lossyScale;
-				m_LocalScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
+				localScl = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
 			}
 			Engine.ActiveChanged(gameObject, was);
 		}
@@ -132,7 +132,7 @@ namespace UnityEngine {
 		}
 
 		public void Rotate(Vector3 eulers) {
-			m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
+			localRot = localRot * Quaternion.Euler(eulers);
 		}
 	}
 
@@ -153,20 +153,20 @@ namespace UnityEngine {
 
 	// UI objects: position in screen pixels, size from sizeDelta (centred on the position).
 	public class RectTransform : Transform {
-		[SerializeField] Vector2 m_SizeDelta = new Vector2(100f, 100f);
+		[SerializeField] Vector2 size = new Vector2(100f, 100f);
 
 		public Vector2 sizeDelta {
-			get { return m_SizeDelta; }
-			set { m_SizeDelta = value; }
+			get { return size; }
+			set { size = value; }
 		}
 
-		public Rect rect { get { return new Rect(-m_SizeDelta.x / 2f, -m_SizeDelta.y / 2f, m_SizeDelta.x, m_SizeDelta.y); } }
+		public Rect rect { get { return new Rect(-size.x / 2f, -size.y / 2f, size.x, size.y); } }
 
 		// Screen rectangle of this object in pixels.
 		internal Rect ScreenRect() {
 			Vector3 p = position;
 			Vector3 s = lossyScale;
-			float w = m_SizeDelta.x * Math.Abs(s.x), h = m_SizeDelta.y * Math.Abs(s.y);
+			float w = size.x * Math.Abs(s.x), h = size.y * Math.Abs(s.y);
 			return new Rect(p.x - w / 2f, p.y - h / 2f, w, h);
 		}
 	}

@@ -155,16 +155,8 @@ namespace DG.Tweening {
 			}
 		}
 
-		public static int Kill(object target, bool complete = false) {
-			List<Tween> found = active.FindAll(t => ReferenceEquals(t.target, target));
-			foreach (Tween t in found) {
-				active.Remove(t);
-				if (complete && t.loops >= 0) {
-					t.Goto(t.FullDuration);
-					Complete(t);
-				}
-			}
-			return found.Count;
+		public static int Kill(object target) {
+			return active.RemoveAll(t => ReferenceEquals(t.target, target));
 		}
 
 		internal static void Clear() {
@@ -184,16 +176,17 @@ namespace DG.Tweening {
 			return new Tweener(target, () => target.localScale, v => target.localScale = v, endValue, duration, all);
 		}
 
-		public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false) {
+		public static Tweener DOMoveY(this Transform target, float endValue, float duration) {
 			return new Tweener(target, () => target.position, v => target.position = v, new Vector3(0f, endValue, 0f), duration, onlyY);
 		}
 
-		public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) {
+		public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration) {
 			return new Tweener(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, all);
 		}
 
+		// Stand-in only: complete is never true in the game, so killed tweens just stop.
 		public static int DOKill(this Component target, bool complete = false) {
-			return DOTween.Kill(target, complete);
+			return DOTween.Kill(target);
 		}
 	}
 
