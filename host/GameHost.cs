@@ -68,6 +68,8 @@ public class GameHost
 			case "hold" when n.Length == 3: Hold(n[0], n[1], n[2]); break;
 			case "type": Type(rest); break;
 			case "wait" when n.Length == 1: Wait(n[0]); break;
+			case "pause": Engine.ApplicationPause(true); break;
+			case "resume": Engine.ApplicationPause(false); Settle(); break;
 			case "quit": Quit = true; break;
 			default: Print("error: unknown command: " + command); break;
 			}
@@ -214,7 +216,9 @@ public class GameHost
 			}
 		}
 		foreach (Button b in Live<Button>()) {
-			Print(string.Format("button {0} {1}", b.gameObject.name, b.interactable ? "on" : "off"));
+			Rect r = ((RectTransform)b.transform).ScreenRect();
+			Print(string.Format("button {0} {1} at {2} {3}", b.gameObject.name, b.interactable ? "on" : "off",
+				Mathf.RoundToInt(r.x + r.width / 2f), Mathf.RoundToInt(r.y + r.height / 2f)));
 		}
 		foreach (InputField f in Live<InputField>()) {
 			Print(string.Format("input {0}: {1}", f.gameObject.name, f.text));

@@ -47,7 +47,7 @@ public static class Make
 	static GameObject Place(GameObject go, Transform parent, float x, float y)
 	{
 		if (parent != null) {
-			go.transform.SetParent(parent);
+			go.transform.SetParent(parent, false);
 		}
 		go.transform.localPosition = new Vector3(x, y, 0f);
 		return go;

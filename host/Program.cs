@@ -7,7 +7,7 @@ using System;
 public static class Program
 {
 	const string usage = "usage: --data DIR --server URL [--seed N] [--fb ID:NAME] [--friends ID:NAME,...]\n" +
-		"commands: screen | cell X Y | click NAME | tap X Y | drag X1 Y1 X2 Y2 | hold X Y SECONDS | type TEXT | wait SECONDS | quit";
+		"commands: screen | cell X Y | click NAME | tap X Y | drag X1 Y1 X2 Y2 | hold X Y SECONDS | type TEXT | wait SECONDS | pause | resume | quit";
 
 	public static int Main(string[] args)
 	{

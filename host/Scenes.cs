@@ -229,6 +229,7 @@ public class Scenes
 
 		Transform ui = Canvas("Canvas");
 		squad.backBtn = Make.Button("Exit", ui, 60f, 40f, squad.Exit);
+		box.backBtn = squad.backBtn;
 		squad.switchBtn = Make.Button("Switch", ui, 180f, 40f, squad.Switch);
 		squad.countTxt = Make.Text("Count", ui, 320f, 690f);
 		box.countTxt = Make.Text("BoxCount", ui, 960f, 690f);
@@ -303,6 +304,7 @@ public class Scenes
 		// A world-space canvas wider than the screen, one canvas pixel per screen pixel; CanvasScroll
 		// pins its left edge to the screen's and drags it sideways.
 		GameObject stages = Make.Ui("Stages", null, 0f, 0f, 2600f, 300f);
+		stages.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
 		stages.transform.localScale = Vector3.one * (10f / 720f);
 		stages.AddComponent<GraphicRaycaster>();
 		stages.AddComponent<CanvasScroll>();
@@ -316,6 +318,16 @@ public class Scenes
 		Make.Button("Exit", root, 60f, 40f, ch.Exit);
 	}
 
+	/// <summary>
+	/// A list that stacks its rows from the top, as a layout group in the scene would.
+	/// </summary>
+	static Transform List(string name, Transform parent, float x, float w)
+	{
+		GameObject list = Make.Ui(name, parent, x, 380f, w, 480f);
+		list.AddComponent<VerticalLayoutGroup>();
+		return list.transform;
+	}
+
 	static void Lobby()
 	{
 		Camera();
@@ -326,14 +338,14 @@ public class Scenes
 		lobby.fameTxt = Make.Text("Fame", root, 200f, 640f);
 		lobby.msgTxt = Make.Text("Msg", root, 640f, 360f);
 
-		GameObject row = Make.Ui("LobbyItem", Make.Ui("LobbyList", root, 320f, 560f, 600f, 480f).transform, 0f, 0f, 600f, 60f);
+		GameObject row = Make.Ui("LobbyItem", List("LobbyList", root, 320f, 600f), 0f, 0f, 600f, 60f);
 		LobbyItem item = row.AddComponent<LobbyItem>();
 		item.nameTxt = Make.Text("OppName", row.transform, -150f, 0f);
 		item.fameTxt = Make.Text("OppFame", row.transform, 60f, 0f);
 		item.fightBtn = Make.Button("Fight", row.transform, 220f, 0f, item.Fight);
 		lobby.lobbyItem = item;
 
-		row = Make.Ui("HistItem", Make.Ui("HistList", root, 960f, 560f, 600f, 480f).transform, 0f, 0f, 600f, 60f);
+		row = Make.Ui("HistItem", List("HistList", root, 960f, 600f), 0f, 0f, 600f, 60f);
 		HistItem hist = row.AddComponent<HistItem>();
 		hist.nameTxt = Make.Text("HistName", row.transform, -180f, 0f);
 		hist.fameTxt = Make.Text("HistFame", row.transform, -40f, 0f);
@@ -350,7 +362,7 @@ public class Scenes
 		Camera();
 		Transform root = Canvas("Visit");
 		Visit visit = root.gameObject.AddComponent<Visit>();
-		GameObject row = Make.Ui("FbItem", Make.Ui("FriendList", root, 640f, 560f, 800f, 480f).transform, 0f, 0f, 800f, 60f);
+		GameObject row = Make.Ui("FbItem", List("FriendList", root, 640f, 800f), 0f, 0f, 800f, 60f);
 		FbItem item = row.AddComponent<FbItem>();
 		item.icon = Make.Ui("Icon", row.transform, -360f, 0f, 50f, 50f).AddComponent<RawImage>();
 		item.nameTxt = Make.Text("FriendName", row.transform, -200f, 0f);

@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// Row buttons and account switching: the host's click takes the last button of a name, so a
-/// row's own button is pressed directly and the host then runs until idle.
+/// row's own button is tapped at its screen point.
 /// </summary>
 static class On {
 	public static T Row<T>(Func<T, Text> name, string n) where T : Component {
@@ -16,8 +16,12 @@ static class On {
 
 	public static string Press(Play p, Button b) {
 		Assert.True(b.interactable);
-		b.onClick.Invoke();
-		return p.Run("wait 0");
+		Rect r = ((RectTransform)b.transform).ScreenRect();
+		return p.Run("tap " + Mathf.RoundToInt(r.x + r.width / 2f) + " " + Mathf.RoundToInt(r.y + r.height / 2f));
+	}
+
+	public static string[] Names<T>(Func<T, Text> name) where T : Component {
+		return Engine.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).Select(r => name(r).text).ToArray();
 	}
 
 	// The next launch of an account's game, on Main (its files become the current ones).
@@ -43,21 +47,28 @@ static class On {
 
 [Collection("engine")]
 public class FightTests {
-	static Play a, b;
+	static Play a, b, c;
 	static Play A { get { Accounts(); return a; } }
 	static Play B { get { Accounts(); return b; } }
+	static Play C { get { Accounts(); return c; } }
 
+	// A never attacks, so its fame stays 0 and it heads C's list; only this class fights them.
 	static void Accounts() {
 		if (a == null) {
 			Harness.NewServer();
 			a = Play.NewAccount("FtA");
 			b = Play.NewAccount("FtB");
+			c = Play.NewAccount("FtC");
 		}
 	}
 
 	// B on Lobby with every fight wait over and a fresh list.
 	static Play BInLobby() {
-		Play p = On.Reopen(B);
+		return InLobby(B);
+	}
+
+	static Play InLobby(Play who) {
+		Play p = On.Reopen(who);
 		DataManager.SaveFights(new Dictionary<string, long>());
 		Global.SetLong("lobbyTime", 0);
 		p.Run("click Lobby");
@@ -70,16 +81,30 @@ public class FightTests {
 	}
 
 	[Fact]
-	public void LobbyFightWaitsAnHourAndTheDefenderRehearsesIt() {
-		Play p = BInLobby();
+	public void LobbyFightWaitsAnHourHistoryStaysWholeAndTheDefenderRehearsesIt() {
+		// C's list holds A, then B: a tap on A's row, not the last, fights A alone.
+		Play p = InLobby(C);
+		Assert.Equal(new[] { "FtA", "FtB" }, On.Names<LobbyItem>(r => r.nameTxt));
 		string s = On.Press(p, On.Row<LobbyItem>(r => r.nameTxt, "FtA").fightBtn);
 		Assert.Contains("scene Game", s);
-		Assert.Contains("music Battle", s);
 		Assert.Equal(Global.PlayMode.Invade, Global.instance.playMode);
+		On.PlayOut(p, "Lobby");
+		string aId = DataManager.LoadLobby().l.First(o => o.n == "FtA").i;
+		Assert.Equal(new[] { aId }, DataManager.LoadFights().Keys);
+		Assert.True(On.Row<LobbyItem>(r => r.nameTxt, "FtB").fightBtn.interactable);
+		// A sees C's fight.
+		p = On.Reopen(A);
+		Global.SetLong("lobbyTime", 0);
+		p.Run("click Lobby");
+		Assert.Equal(new[] { "FtC" }, On.Names<HistItem>(r => r.nameTxt));
+
+		p = BInLobby();
+		s = On.Press(p, On.Row<LobbyItem>(r => r.nameTxt, "FtA").fightBtn);
+		Assert.Contains("scene Game", s);
+		Assert.Contains("music Battle", s);
 		s = On.PlayOut(p, "Lobby");
 		Assert.Contains("text Title: Victory", s);
 		Assert.False(On.Row<LobbyItem>(r => r.nameTxt, "FtA").fightBtn.interactable);
-		string aId = DataManager.LoadLobby().l.First(o => o.n == "FtA").i;
 		Assert.InRange(Global.UnixTimeInSeconds() - DataManager.LoadFights()[aId], 0, 60);
 		// An hour after the fight the button is on again (the cached list is shown).
 		DataManager.SaveFights(new Dictionary<string, long> { [aId] = Global.UnixTimeInSeconds() - 3600 });
@@ -87,10 +112,12 @@ public class FightTests {
 		p.Run("click Lobby");
 		Assert.True(On.Row<LobbyItem>(r => r.nameTxt, "FtA").fightBtn.interactable);
 
-		// A's history shows the fight, with a fight back and a rehearsal against B's squad.
+		// 20 minutes on, A's history holds B's newer fight and C's older one, with a fight back
+		// and a rehearsal against B's squad.
 		p = On.Reopen(A);
-		Global.SetLong("lobbyTime", 0);
+		Global.SetLong("lobbyTime", Global.UnixTimeInSeconds() - 1260);
 		p.Run("click Lobby");
+		Assert.Equal(new[] { "FtB", "FtC" }, On.Names<HistItem>(r => r.nameTxt));
 		HistItem h = On.Row<HistItem>(r => r.nameTxt, "FtB");
 		Assert.True(h.fightBtn.interactable);
 		s = On.Press(p, h.simulBtn);
@@ -190,7 +217,7 @@ public class FightTests {
 		string s = p.Run("click Challenge") + p.Screen();
 		Assert.Contains("button 1 on", s);
 		Assert.Contains("button 2 off", s);
-		s = p.Run("click 1");
+		s = p.Run("tap " + p.At("button 1 ", s));
 		Assert.Contains("scene Game", s);
 		Assert.Equal(Global.PlayMode.ChallDeffence, Global.instance.playMode);
 		s = On.PlayOut(p, "Challenge");
@@ -199,8 +226,12 @@ public class FightTests {
 		s = p.Screen();
 		Assert.Contains("button 2 on", s);
 		Assert.Contains("button 3 off", s);
-		// An even stage attacks the stage's defenders with the squad.
-		s = p.Run("click 2") + p.Screen();
+		// A drag from the gap between stages 1 and 2 scrolls them and starts nothing; stage 2 is
+		// then tapped where it went. An even stage attacks the stage's defenders with the squad.
+		string at = p.At("button 2 ", s);
+		Assert.DoesNotContain("scene", p.Run("drag 460 360 260 360"));
+		Assert.NotEqual(at, p.At("button 2 "));
+		s = p.Run("tap " + p.At("button 2 ")) + p.Screen();
 		Assert.Equal(Global.PlayMode.ChallOffence, Global.instance.playMode);
 		Assert.Contains("unit 1 Archer", s);
 		On.PlayOut(p, "Challenge");

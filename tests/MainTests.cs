@@ -22,6 +22,20 @@ public class MainTests {
 	}
 
 	[Fact]
+	public void ResumingTheAppRechecksTheScanSign() {
+		Play p = Play.NewAccount("Rui");
+		DataManager.SaveScan(new ScanData { chance = -1, time = Global.UnixTimeInSeconds() });
+		Global.SetLong("adTime", Global.UnixTimeInSeconds());
+		p.Run("click Lobby");
+		p.Run("click Exit");
+		Assert.DoesNotContain("text ScanSign", p.Screen());
+		p.Run("pause");
+		Global.SetLong("adTime", Global.UnixTimeInSeconds() - 600);
+		p.Run("resume");
+		Assert.Contains("text ScanSign: ?", p.Screen());
+	}
+
+	[Fact]
 	public void RenameThroughSettingsAndCredits() {
 		Play p = Play.NewAccount("Ned");
 		p.Run("click Settings");

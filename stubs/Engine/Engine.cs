@@ -121,6 +121,7 @@ namespace UnityEngine {
 			frame++;
 			time = frame / 30.0;
 			Input.BeginFrame();
+			EventSystems.EventSystem.Step();
 			for (int i = 0; i < live.Count; i++) {
 				if (live[i] is MonoBehaviour mb && !mb.started && mb.awoken && mb.enabled && Alive(mb)) {
 					mb.started = true;
@@ -147,6 +148,15 @@ namespace UnityEngine {
 				PendingLoad l = loads[0];
 				loads.RemoveAt(0);
 				LoadNow(l);
+			}
+		}
+
+		// The app goes to the background (true) or comes back (false).
+		public static void ApplicationPause(bool paused) {
+			foreach (Component c in Snapshot()) {
+				if (c is MonoBehaviour mb && Alive(mb)) {
+					Send(mb, "OnApplicationPause", paused);
+				}
 			}
 		}
 
@@ -473,7 +483,7 @@ namespace UnityEngine {
 	// Mouse only; the host sets the pointer before each frame.
 	public static class Input {
 		static Vector3 mousePos;
-		static bool pressed, prevPressed, down, held;
+		static bool pressed, prevPressed, down, up, held;
 
 		public static void SetMouse(Vector3 screenPos, bool pressed) {
 			mousePos = screenPos;
@@ -482,13 +492,14 @@ namespace UnityEngine {
 
 		internal static void BeginFrame() {
 			down = pressed && !prevPressed;
+			up = !pressed && prevPressed;
 			held = pressed;
 			prevPressed = pressed;
 		}
 
 		internal static void Clear() {
 			mousePos = Vector3.zero;
-			pressed = prevPressed = down = held = false;
+			pressed = prevPressed = down = up = held = false;
 		}
 
 		public static bool touchSupported { get { return false; } }
@@ -507,6 +518,10 @@ namespace UnityEngine {
 
 		public static bool GetMouseButtonDown(int button) {
 			return button == 0 && down;
+		}
+
+		public static bool GetMouseButtonUp(int button) {
+			return button == 0 && up;
 		}
 	}
 }

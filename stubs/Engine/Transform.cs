@@ -162,11 +162,18 @@ namespace UnityEngine {
 
 		public Rect rect { get { return new Rect(-size.x / 2f, -size.y / 2f, size.x, size.y); } }
 
-		// Screen rectangle of this object in pixels.
-		internal Rect ScreenRect() {
+		// Stand-in only: the screen rectangle of this object in pixels; on a world-space canvas the
+		// camera turns its world rectangle into pixels.
+		public Rect ScreenRect() {
 			Vector3 p = position;
 			Vector3 s = lossyScale;
 			float w = size.x * Math.Abs(s.x), h = size.y * Math.Abs(s.y);
+			Canvas canvas = GetComponentInParent<Canvas>();
+			if (canvas != null && canvas.renderMode == RenderMode.WorldSpace) {
+				Vector3 a = Camera.main.WorldToScreenPoint(new Vector3(p.x - w / 2f, p.y - h / 2f, 0f));
+				Vector3 b = Camera.main.WorldToScreenPoint(new Vector3(p.x + w / 2f, p.y + h / 2f, 0f));
+				return new Rect(a.x, a.y, b.x - a.x, b.y - a.y);
+			}
 			return new Rect(p.x - w / 2f, p.y - h / 2f, w, h);
 		}
 	}

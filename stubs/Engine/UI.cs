@@ -1,15 +1,27 @@
 // Stand-in for UnityEngine.UI, UnityEngine.Events and UnityEngine.EventSystems: graphics, buttons,
-// input fields, toggles, events and the graphic raycaster (plain engine stand-in for running the
-// game without Unity). UI positions are screen pixels.
+// input fields, toggles, events, taps on buttons, a vertical layout group, canvas render modes and
+// the graphic raycaster (plain engine stand-in for running the game without Unity). UI positions
+// are screen pixels, or world units on a world-space canvas.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace UnityEngine {
 	public enum TextAnchor {
 		UpperLeft,
 		MiddleCenter
+	}
+
+	public enum RenderMode {
+		ScreenSpaceOverlay,
+		WorldSpace
+	}
+
+	// A UI root: on a world-space one, positions are world units seen through the camera.
+	public class Canvas : Behaviour {
+		public RenderMode renderMode;
 	}
 }
 
@@ -76,6 +88,40 @@ namespace UnityEngine.Events {
 
 namespace UnityEngine.EventSystems {
 	public class EventSystem : MonoBehaviour {
+		// How far the pointer may move between press and release for the two to count as a tap.
+		const float tapSlop = 10f;
+		static Button pressed;
+		static Vector3 pressPos;
+
+		// Run each frame after input: a press and a release on one spot over the same shown,
+		// interactable button presses it.
+		internal static void Step() {
+			if (Input.GetMouseButtonDown(0)) {
+				pressPos = Input.mousePosition;
+				pressed = ButtonAt(pressPos);
+			} else if (Input.GetMouseButtonUp(0) && pressed != null) {
+				Button b = pressed;
+				pressed = null;
+				if ((Input.mousePosition - pressPos).magnitude <= tapSlop && ButtonAt(Input.mousePosition) == b && b.interactable) {
+					try {
+						b.onClick.Invoke();
+					} catch (Exception e) {
+						Engine.LogException(e);
+					}
+				}
+			}
+		}
+
+		// The topmost (last made) shown button whose screen rectangle holds the point.
+		static Button ButtonAt(Vector3 p) {
+			Button hit = null;
+			foreach (Component c in Engine.LiveComponents()) {
+				if (c is Button b && b.enabled && b.gameObject.activeInHierarchy && b.transform is RectTransform rt && rt.ScreenRect().Contains(p)) {
+					hit = b;
+				}
+			}
+			return hit;
+		}
 	}
 
 	public class PointerEventData {
@@ -126,6 +172,19 @@ namespace UnityEngine.UI {
 	}
 
 	public class Toggle : Selectable {
+	}
+
+	// Lays its shown children out top to bottom from its top edge, each frame.
+	public class VerticalLayoutGroup : MonoBehaviour {
+		internal override void Tick() {
+			float y = ((RectTransform)transform).sizeDelta.y / 2f;
+			foreach (Transform child in transform.children) {
+				if (child.gameObject.activeInHierarchy && child is RectTransform rt) {
+					y -= rt.sizeDelta.y;
+					rt.localPosition = new Vector3(0f, y + rt.sizeDelta.y / 2f, 0f);
+				}
+			}
+		}
 	}
 
 	// Hits the active, enabled graphics under this object whose screen rectangle holds the point,

@@ -2,7 +2,8 @@
 // (newusr, refresh, rename, scan, catch, ignore, lobby, invade, def, result, stage, squad, team,
 // release, renm, fb, visit) with accounts kept in memory while it runs.
 // Every call is a form POST to http://127.0.0.1:PORT/<name>; u0 is the account code.
-// Start: dotnet run --project stubs/Server -- PORT
+// Start: dotnet run --project stubs/Server -- PORT [update]; with "update" every call answers 412,
+// as a server does that needs a newer app.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,18 +16,18 @@ using System.Threading;
 public static class GameServer {
 	public static void Main(string[] args) {
 		int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
-		Start(port);
+		Start(port, 0, args.Length > 1 && args[1] == "update");
 		Console.WriteLine("server stand-in listening on http://127.0.0.1:" + port + "/");
 		Thread.Sleep(Timeout.Infinite);
 	}
 
 	// Listens on 127.0.0.1:port with fresh accounts; Stop() or Close() the listener to end it.
-	// seed 0 makes the random answers time-based.
-	public static HttpListener Start(int port, int seed = 0) {
+	// seed 0 makes the random answers time-based; update answers 412 to every call.
+	public static HttpListener Start(int port, int seed = 0, bool update = false) {
 		var listener = new HttpListener();
 		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		listener.Start();
-		var state = new State(seed == 0 ? new Random() : new Random(seed));
+		var state = new State(seed == 0 ? new Random() : new Random(seed)) { update = update };
 		var thread = new Thread(() => {
 			while (true) {
 				HttpListenerContext ctx;
@@ -93,6 +94,8 @@ class State {
 	readonly Dictionary<string, Account> byId = new Dictionary<string, Account>();
 	long nextUnitId = 1001, nextUserId = 10001, lastFightTime;
 
+	public bool update;
+
 	public State(Random rnd) { this.rnd = rnd; }
 
 	public void Serve(HttpListenerContext ctx) {
@@ -104,6 +107,8 @@ class State {
 				text = reader.ReadToEnd();
 			var form = ParseForm(text);
 			string call = ctx.Request.Url.AbsolutePath.Trim('/');
+			if (update)
+				throw new Status(412);
 			lock (this) {
 				object res = Handle(call, form);
 				if (res != null)
@@ -277,9 +282,11 @@ class State {
 			var l = byId.Values.Where(o => o != a && o.team.Count > 0)
 				.OrderBy(o => Math.Abs(o.fame - a.fame)).Take(10)
 				.Select(o => new { i = o.id, n = o.name, f = o.fame }).ToArray();
-			var fights = a.fights.Where(x => x.time > nt).OrderByDescending(x => x.time).ToList();
-			var h = fights.Select(x => new { i = x.attacker.id, n = x.attacker.name, f = x.attacker.fame, w = x.w }).ToArray();
-			return new { l, h, t = fights.Count > 0 ? fights[0].time : nt, f = a.fame };
+			// Any newer fight sends the whole recent history, as the game replaces its saved one.
+			var fights = a.fights.OrderByDescending(x => x.time).Take(20).ToList();
+			long t = fights.Count > 0 ? fights[0].time : nt;
+			var h = fights.Where(x => t > nt).Select(x => new { i = x.attacker.id, n = x.attacker.name, f = x.attacker.fame, w = x.w }).ToArray();
+			return new { l, h, t, f = a.fame };
 		}
 		case "invade": {
 			var d = Other(form, 410);
