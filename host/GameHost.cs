@@ -216,9 +216,9 @@ public class GameHost
 			}
 		}
 		foreach (Button b in Live<Button>()) {
-			Rect r = ((RectTransform)b.transform).ScreenRect();
+			Vector2 c = ((RectTransform)b.transform).ScreenRect().center;
 			Print(string.Format("button {0} {1} at {2} {3}", b.gameObject.name, b.interactable ? "on" : "off",
-				Mathf.RoundToInt(r.x + r.width / 2f), Mathf.RoundToInt(r.y + r.height / 2f)));
+				Mathf.RoundToInt(c.x), Mathf.RoundToInt(c.y)));
 		}
 		foreach (InputField f in Live<InputField>()) {
 			Print(string.Format("input {0}: {1}", f.gameObject.name, f.text));

@@ -453,8 +453,8 @@ public class Unit : MonoBehaviour
 		dead = true;
 		health = 0;
 		enabled = false;
+		SetWalking(false);
 		if (ani != null) {
-			ani.SetBool("walking", false);
 			ani.SetTrigger("die");
 		}
 		GameFloor.instance.OnUnitDead(this);

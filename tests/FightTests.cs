@@ -10,18 +10,22 @@ using Xunit;
 /// row's own button is tapped at its screen point.
 /// </summary>
 static class On {
+	static IEnumerable<T> Rows<T>() where T : Component {
+		return Engine.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>());
+	}
+
 	public static T Row<T>(Func<T, Text> name, string n) where T : Component {
-		return Engine.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).First(r => name(r).text == n);
+		return Rows<T>().First(r => name(r).text == n);
 	}
 
 	public static string Press(Play p, Button b) {
 		Assert.True(b.interactable);
-		Rect r = ((RectTransform)b.transform).ScreenRect();
-		return p.Run("tap " + Mathf.RoundToInt(r.x + r.width / 2f) + " " + Mathf.RoundToInt(r.y + r.height / 2f));
+		Vector2 c = ((RectTransform)b.transform).ScreenRect().center;
+		return p.Run("tap " + Mathf.RoundToInt(c.x) + " " + Mathf.RoundToInt(c.y));
 	}
 
 	public static string[] Names<T>(Func<T, Text> name) where T : Component {
-		return Engine.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).Select(r => name(r).text).ToArray();
+		return Rows<T>().Select(r => name(r).text).ToArray();
 	}
 
 	// The next launch of an account's game, on Main (its files become the current ones).
@@ -62,11 +66,7 @@ public class FightTests {
 		}
 	}
 
-	// B on Lobby with every fight wait over and a fresh list.
-	static Play BInLobby() {
-		return InLobby(B);
-	}
-
+	// On Lobby with every fight wait over and a fresh list.
 	static Play InLobby(Play who) {
 		Play p = On.Reopen(who);
 		DataManager.SaveFights(new Dictionary<string, long>());
@@ -98,7 +98,7 @@ public class FightTests {
 		p.Run("click Lobby");
 		Assert.Equal(new[] { "FtC" }, On.Names<HistItem>(r => r.nameTxt));
 
-		p = BInLobby();
+		p = InLobby(B);
 		s = On.Press(p, On.Row<LobbyItem>(r => r.nameTxt, "FtA").fightBtn);
 		Assert.Contains("scene Game", s);
 		Assert.Contains("music Battle", s);
@@ -161,7 +161,7 @@ public class FightTests {
 
 	[Fact]
 	public void WonFightSharesExperienceShowsLevelsAndAddsFame() {
-		Play p = BInLobby();
+		Play p = InLobby(B);
 		// Fresh units, so the shared experience surely gives each a level.
 		List<UnitDesc> box = DataManager.LoadMonBox();
 		box.ForEach(u => u.exp = 0);
@@ -187,7 +187,7 @@ public class FightTests {
 
 	[Fact]
 	public void LostFightGoesBackWithoutAResult() {
-		Play p = BInLobby();
+		Play p = InLobby(B);
 		List<UnitDesc> box = DataManager.LoadMonBox();
 		List<long> squad = DataManager.LoadSquad();
 		int fame = PlayerPrefs.GetInt("fame", 0);

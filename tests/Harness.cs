@@ -33,7 +33,8 @@ public static class Harness {
 	}
 
 	/// <summary>
-	/// A fresh server with no accounts, for tests that need to know every lobby opponent.
+	/// A fresh server with no accounts, for tests that need to know every lobby opponent; its seed
+	/// fixes the random answers (scan kind, chance, catch roll).
 	/// </summary>
 	public static void NewServer(int seed = 7) {
 		var l = new TcpListener(IPAddress.Loopback, 0);

@@ -267,7 +267,7 @@ namespace UnityEngine {
 			return go.tag == t;
 		}
 
-		// Per-frame work of built-in components (animator states, particles).
+		// Per-frame work of built-in components (animator states, particles, layout groups).
 		internal virtual void Tick() {
 		}
 	}

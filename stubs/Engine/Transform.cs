@@ -146,6 +146,8 @@ namespace UnityEngine {
 			this.height = height;
 		}
 
+		public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } }
+
 		public bool Contains(Vector2 p) {
 			return p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
 		}

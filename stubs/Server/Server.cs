@@ -285,7 +285,9 @@ class State {
 			// Any newer fight sends the whole recent history, as the game replaces its saved one.
 			var fights = a.fights.OrderByDescending(x => x.time).Take(20).ToList();
 			long t = fights.Count > 0 ? fights[0].time : nt;
-			var h = fights.Where(x => t > nt).Select(x => new { i = x.attacker.id, n = x.attacker.name, f = x.attacker.fame, w = x.w }).ToArray();
+			if (t <= nt)
+				fights.Clear();
+			var h = fights.Select(x => new { i = x.attacker.id, n = x.attacker.name, f = x.attacker.fame, w = x.w }).ToArray();
 			return new { l, h, t, f = a.fame };
 		}
 		case "invade": {
