@@ -36,6 +36,8 @@ public class Dialog : DialogBase
 	public void Show(string msg)
 	{
 		Show();
+		// A message still being typed would overwrite the new text and reset the phase.
+		StopAllCoroutines();
 
 		txt.alignment = TextAnchor.UpperLeft;
 		inputField.gameObject.SetActive(false);
@@ -57,6 +59,7 @@ public class Dialog : DialogBase
 	public void Show(string msg, string text, OnInputOk onInputOk, bool emptyValid = false)
 	{
 		Show();
+		StopAllCoroutines();
 
 		txt.alignment = TextAnchor.UpperLeft;
 		inputField.gameObject.SetActive(true);
@@ -79,6 +82,7 @@ public class Dialog : DialogBase
 	public void Show(string msg, OnOk onOk, bool retry = false)
 	{
 		Show();
+		StopAllCoroutines();
 
 		txt.alignment = TextAnchor.MiddleCenter;
 		okBtn.transform.localPosition = retryBtn.transform.localPosition;
@@ -102,6 +106,7 @@ public class Dialog : DialogBase
 	public void Show(string msg, OnOk onOk, OnOk onCancel, bool destructive = false)
 	{
 		Show();
+		StopAllCoroutines();
 
 		txt.alignment = TextAnchor.MiddleCenter;
 		Vector3 pos = cancelBtn.transform.localPosition;

@@ -39,7 +39,7 @@ public class Projectile : MonoBehaviour {
     }
 
     protected virtual void FaceTo(Vector3 lp) {
-        Vector3 diff = lp - transform.position;
+        Vector3 diff = lp - transform.localPosition;
         if (diff != Vector3.zero) {
             float angle = Mathf.Atan2(diff.y, diff.x) * Mathf.Rad2Deg;
             transform.rotation = Quaternion.AngleAxis(angle, Vector3.forward);

@@ -543,9 +543,8 @@ public class SquadBox : MonoBehaviour {
             }
         }
 
-        // After the last unit, posY becomes the next row's centre. The padding and half-height
-        // below then give the content's bottom edge.
-        posY -= unitHeight;
+        // posY is the last row's centre. The padding and half-height below give the content's
+        // bottom edge.
         // Content below the visible area allows scrolling by the overhang. Otherwise scrollMaxY
         // stays 0.
         if (posY != basePos.y) {

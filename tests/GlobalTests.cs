@@ -54,6 +54,13 @@ public class GlobalTests {
 		q.Run("click Retry");
 		Assert.Contains("text Msg: Touch to start", q.Screen());
 		Assert.Equal(0, PlayerPrefs.GetInt("dataErrorCode", 0));
+
+		// An error shown while a message is still being typed keeps its own text.
+		Global.instance.dialog.Show("A message typed one letter at a time");
+		q.Run("wait 0.1");
+		Global.instance.ShowNetErrorDlg(null, true);
+		q.Run("wait 3");
+		Assert.Contains("text DialogText: Network error", q.Screen());
 	}
 
 	[Fact]
