@@ -14,7 +14,7 @@ public class BoxUnit : MonoBehaviour {
 	/// </summary>
 	public void FromDesc(UnitDesc desc, bool result) {
 		gameObject.name = desc.id.ToString();
-		Unit unit = Instantiate(Global.instance.preUnits[desc.unitId], transform) as Unit;
+		Unit unit = Instantiate(Global.instance.preUnits[desc.unitId], transform);
 		unit.transform.localPosition = Vector3.zero;
 		unit.enabled = false;
 		unit.FromDesc(desc);

@@ -128,8 +128,8 @@ public class GameFloor : MonoBehaviour
 			grid.gameObject.SetActive(true);
 			bg.gameObject.SetActive(false);
 		} else {
-			float radX = (float)cellCols / 2.0f;
-			float radY = (float)cellRows / 2.0f;
+			float radX = cellCols / 2.0f;
+			float radY = cellRows / 2.0f;
 			// The background is scaled to the grid plus two columns of margin on each side and one
 			// row above and below.
 			bg.localScale = new Vector3((cellCols + 4) / 10.0f, (cellRows + 2) / 10.0f, 1);
@@ -167,21 +167,21 @@ public class GameFloor : MonoBehaviour
 				CreateSmallObj(pos);
 			}
 		}
-		SpriteRenderer sr = (SpriteRenderer)Instantiate(destSigns[0], transform);
+		SpriteRenderer sr = Instantiate(destSigns[0], transform);
 		sr.transform.localPosition = PosFromCell(DestCell());
 	}
 
 	void CreateBgObj(Vector3 pos) 
 	{
 		pos.z = pos.y + 0.5f;
-		SpriteRenderer sr = (SpriteRenderer)Instantiate(bgObjs[Random.Range(0, bgObjs.Length)], transform);
+		SpriteRenderer sr = Instantiate(bgObjs[Random.Range(0, bgObjs.Length)], transform);
 		sr.transform.localPosition = pos;
 	}
 
 	void CreateSmallObj(Vector3 pos) 
 	{
 		pos.z = pos.y + 0.5f;
-		SpriteRenderer sr = (SpriteRenderer)Instantiate(bgSmallObjs[Random.Range(0, bgSmallObjs.Length)], transform);
+		SpriteRenderer sr = Instantiate(bgSmallObjs[Random.Range(0, bgSmallObjs.Length)], transform);
 		sr.transform.localPosition = pos;
 	}
 
@@ -204,7 +204,7 @@ public class GameFloor : MonoBehaviour
 		invaderList = new List<Unit>(g.invaders.Length);
 		Vector3 pos = PosFromCell(new Point(0, pt.y));
 		foreach (UnitDesc d in g.invaders) {
-			Unit u = Instantiate(g.preUnits[d.unitId], transform) as Unit;
+			Unit u = Instantiate(g.preUnits[d.unitId], transform);
 			if (g.playMode == Global.PlayMode.Tutorial) {
 				// In the tutorial, invaders are given a con of 9999.
 				u.con = 9999;
@@ -270,15 +270,15 @@ public class GameFloor : MonoBehaviour
 	{
 		// Cells are centred on the floor's origin. The z value follows y, so lower rows sort in
 		// front.
-		Vector3 pos = new Vector3(pt.x - (float)cellCols / 2.0f + 0.5f, pt.y - (float)cellRows / 2.0f + 0.5f);
+		Vector3 pos = new Vector3(pt.x - cellCols / 2.0f + 0.5f, pt.y - cellRows / 2.0f + 0.5f);
 		pos.z = pos.y;
 		return pos;
 	}
 
 	public Point CellFromPos(Vector2 pos)
 	{
-		return new Point(Mathf.FloorToInt(pos.x + (float)cellCols / 2.0f), 
-			             Mathf.FloorToInt(pos.y + (float)cellRows / 2.0f));
+		return new Point(Mathf.FloorToInt(pos.x + cellCols / 2.0f), 
+			             Mathf.FloorToInt(pos.y + cellRows / 2.0f));
 	}
 
 	public Point DestCell()
@@ -600,7 +600,7 @@ public class GameFloor : MonoBehaviour
 
 	public void SpawnHealEffect(Transform target)
 	{
-		ParticleSystem ps = Instantiate(healEffect, target) as ParticleSystem;
+		ParticleSystem ps = Instantiate(healEffect, target);
 		ps.transform.localPosition = Vector3.zero;
 		Destroy(ps.gameObject, ps.duration);
 	}

@@ -103,13 +103,13 @@ public class Hunt : MonoBehaviour {
 		for (int i = 0; i < cnt; i++) {
 			pos = new Vector3(Random.Range(-width, width), Random.Range(-height, height));
 			pos.z = pos.y;
-			SpriteRenderer bg = Instantiate(bgSmallObjs[Random.Range(0, bgSmallObjs.Length)], transform) as SpriteRenderer;
+			SpriteRenderer bg = Instantiate(bgSmallObjs[Random.Range(0, bgSmallObjs.Length)], transform);
 			bg.transform.localPosition = pos;
 		}
 	}
 
 	private void CreateBgObj(Vector3 pos) {
-		SpriteRenderer bg = Instantiate(bgObjs[Random.Range(0, bgObjs.Length)], transform) as SpriteRenderer;
+		SpriteRenderer bg = Instantiate(bgObjs[Random.Range(0, bgObjs.Length)], transform);
 		bg.transform.localPosition = pos;
 	}
 
@@ -129,7 +129,7 @@ public class Hunt : MonoBehaviour {
 	}
 
 	private void InstantiateUnit(int unitId) {
-		unit = Instantiate(Global.instance.preUnits[unitId], transform) as Unit;
+		unit = Instantiate(Global.instance.preUnits[unitId], transform);
 		unit.transform.localPosition = Vector3.zero;
 		unit.transform.localScale = Vector3.one * 2f;
 		unit.enabled = false;

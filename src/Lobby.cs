@@ -98,7 +98,7 @@ public class Lobby : MonoBehaviour
 		}
 		else
 		{
-			item = Instantiate(lobbyItem, content) as LobbyItem;
+			item = Instantiate(lobbyItem, content);
 		}
 		item.SetContent(o, canFight);
 	}
@@ -114,7 +114,7 @@ public class Lobby : MonoBehaviour
 		}
 		else
 		{
-			item = Instantiate(histItem, contentHist) as HistItem;
+			item = Instantiate(histItem, contentHist);
 		}
 		item.SetContent(o, canFight);
 

@@ -392,12 +392,12 @@ public class MonBox : MonoBehaviour {
     /// pos: local posotion
     /// </summary>
     BoxUnit NewBoxUnit(UnitDesc desc, Vector3 pos) {
-        BoxUnit bu = Instantiate(preBoxUnit, transform) as BoxUnit;
+        BoxUnit bu = Instantiate(preBoxUnit, transform);
         bu.transform.localPosition = pos;
         bu.FromDesc(desc, mode == Mode.Result);
         bu.SetPos(pos);
         if (unitEffect != null) {
-            Transform eff = Instantiate(unitEffect, bu.transform) as Transform;
+            Transform eff = Instantiate(unitEffect, bu.transform);
             eff.transform.localPosition = Vector3.zero;
             Destroy(eff.gameObject, 3f);
         }

@@ -124,20 +124,20 @@ public class Plane : MonoBehaviour {
         // z follows y so lower objects draw in front; small objects sit slightly behind units,
         // scenery further back.
         pos.z = pos.y + 0.4f;
-        SpriteRenderer sr = Instantiate(bgObjs[UnityEngine.Random.Range(0, bgObjs.Length)], transform) as SpriteRenderer;
+        SpriteRenderer sr = Instantiate(bgObjs[UnityEngine.Random.Range(0, bgObjs.Length)], transform);
         sr.transform.localPosition = pos;
         objs.Add(sr.gameObject);
     }
     void CreateSmallObj(Vector3 pos) {
         pos.z = pos.y + 0.1f;
-        SpriteRenderer sr = Instantiate(bgSmallObjs[UnityEngine.Random.Range(0, bgSmallObjs.Length)], transform) as SpriteRenderer;
+        SpriteRenderer sr = Instantiate(bgSmallObjs[UnityEngine.Random.Range(0, bgSmallObjs.Length)], transform);
         sr.transform.localPosition = pos;
         objs.Add(sr.gameObject);
     }
     void CreateUnit(Vector3 pos) {
         pos.z = pos.y;
         int i = UnityEngine.Random.Range(0, unitList.Count);
-        Unit unit = Instantiate(Global.instance.preUnits[unitList[i].unitId], transform) as Unit;
+        Unit unit = Instantiate(Global.instance.preUnits[unitList[i].unitId], transform);
         if (mode == Mode.MonBox) {
             unitList.RemoveAt(i);
         }

@@ -334,7 +334,7 @@ public class SquadBox : MonoBehaviour {
             boxUnit.gameObject.SetActive(false);
             selectionMarker.SetParent(null);
             Select(Instantiate(unitSelected, unitSelected.transform.position,
-                    unitSelected.transform.rotation) as Unit);
+                    unitSelected.transform.rotation));
         }
 
         // While dragging, the layout is previewed on a copy. squadIdList changes only on drop.

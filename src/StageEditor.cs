@@ -152,7 +152,7 @@ public class StageEditor : MonoBehaviour {
 			// The marker is detached first because the hidden box entry owns it and Select moves
 			// it onto the clone.
 			selectionMarker.SetParent(null);
-			Select(Instantiate(unitSelected, unitSelected.transform.position, unitSelected.transform.rotation) as Unit);
+			Select(Instantiate(unitSelected, unitSelected.transform.position, unitSelected.transform.rotation));
 		}
 		unitSelected.SetSortingLayer(true);
 		OnDrag(pos);

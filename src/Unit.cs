@@ -358,7 +358,7 @@ public class Unit : MonoBehaviour
 			}
 			target.OnAttacked(this, null);
 		} else {
-			Projectile p = Instantiate(preProjectile, GameFloor.instance.transform) as Projectile;
+			Projectile p = Instantiate(preProjectile, GameFloor.instance.transform);
 			p.transform.localPosition = transform.localPosition;
 			p.target = target.gameObject;
 			p.attacker = this;
@@ -466,7 +466,7 @@ public class Unit : MonoBehaviour
 		if (effect == null) {
 			return;
 		}
-		Transform e = Instantiate(effect, transform) as Transform;
+		Transform e = Instantiate(effect, transform);
 		e.localPosition = Vector3.zero;
 		Destroy(e.gameObject, effectTime);
 	}

@@ -167,7 +167,7 @@ public class Visit : MonoBehaviour {
 			item = content.GetChild(idx).GetComponent<FbItem>();
 			item.gameObject.SetActive(true);
 		} else {
-			item = Instantiate(fbItem, content) as FbItem;
+			item = Instantiate(fbItem, content);
 		}
 		item.SetContent(user, canFight, canVisit, me);
 	}
