@@ -63,8 +63,8 @@ public class CanvasScroll : MonoBehaviour
 				// are ignored.
 				if (phase != Phase.Ended)
 				{
-					Touch[] a = Input.touches;
-					foreach (Touch t in a)
+					Touch[] touches = Input.touches;
+					foreach (Touch t in touches)
 					{
 						if (t.fingerId == fingerId)
 						{
@@ -154,10 +154,10 @@ public class CanvasScroll : MonoBehaviour
 
 	bool CheckTouch(Vector3 sp)
 	{
-		PointerEventData m_PointerEventData = new PointerEventData(null);
-		m_PointerEventData.position = sp;
+		PointerEventData pointerEventData = new PointerEventData(null);
+		pointerEventData.position = sp;
 		List<RaycastResult> results = new List<RaycastResult>();
-		gr.Raycast(m_PointerEventData, results);
+		gr.Raycast(pointerEventData, results);
 		if (results.Count > 0)
 		{
 			OnBeginTouch();

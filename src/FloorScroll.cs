@@ -23,8 +23,8 @@ public class FloorScroll : MonoBehaviour
 	void Start() 
 	{
 		GameFloor gf = FindObjectOfType<GameFloor>();
-		Camera cám = Camera.main;
-		Vector3 camMax = cám.ScreenToWorldPoint(new Vector3(cám.pixelWidth, cám.pixelHeight, 0));
+		Camera cam = Camera.main;
+		Vector3 camMax = cam.ScreenToWorldPoint(new Vector3(cam.pixelWidth, cam.pixelHeight, 0));
 
 		// Half the floor width less the camera's right edge in world units: 14 columns and a right
 		// edge at x = 5 give a limit of 2.

@@ -38,12 +38,12 @@ public class Main : MonoBehaviour
 			tipTxt.text = string.Empty;
 
 			Tutorial tutorial = FindObjectOfType<Tutorial>();
-			Button[] arr = GetComponentsInChildren<Button>();
+			Button[] btns = GetComponentsInChildren<Button>();
 			// In every tutorial phase except Scan, all buttons are disabled and the tutorial moves
 			// on at once.
 			if (tutorial.phase != Tutorial.Phase.Scan)
 			{
-				foreach (Button b in arr)
+				foreach (Button b in btns)
 				{
 					b.interactable = false;
 				}
@@ -61,7 +61,7 @@ public class Main : MonoBehaviour
 			}
 			else
 			{
-				foreach (Button b in arr)
+				foreach (Button b in btns)
 				{
 					// In the Scan phase only buttons named with the Team prefix stay usable and
 					// are highlighted.
@@ -138,8 +138,8 @@ public class Main : MonoBehaviour
 
 	public void TutorialEnableScan()
 	{
-		Button[] arr = GetComponentsInChildren<Button>();
-		foreach (Button b in arr)
+		Button[] btns = GetComponentsInChildren<Button>();
+		foreach (Button b in btns)
 		{
 			if (b.gameObject.name.StartsWith("Scan"))
 			{

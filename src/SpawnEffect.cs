@@ -24,11 +24,11 @@ public class SpawnEffect : AttackEffect {
             Vector3 pos = transform.position;
             pos.x += Random.Range(-posRange, posRange);
             pos.y += Random.Range(-posRange, posRange);
-            Transform go = Instantiate(preEffect, pos, transform.rotation);
+            Transform copy = Instantiate(preEffect, pos, transform.rotation);
             // Parenting makes the copies follow this object while they live.
-            go.SetParent(transform);
-            go.Rotate(new Vector3(0.0f, 0.0f, Random.Range(-rotRange, rotRange)));
-            Destroy(go.gameObject, duration);
+            copy.SetParent(transform);
+            copy.Rotate(new Vector3(0.0f, 0.0f, Random.Range(-rotRange, rotRange)));
+            Destroy(copy.gameObject, duration);
         }
     }
 }

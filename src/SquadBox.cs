@@ -122,8 +122,8 @@ public class SquadBox : MonoBehaviour {
         squadIdListBackup = new List<long>(squadIdList);
 
         switchBtn.interactable = false;
-        Camera main = Camera.main;
-        scrTopRight = new Vector3(main.pixelWidth, main.pixelHeight, 0.0f);
+        Camera cam = Camera.main;
+        scrTopRight = new Vector3(cam.pixelWidth, cam.pixelHeight, 0.0f);
         scrBottomLeft = new Vector3(0.0f, 0.0f, 0.0f);
         if (backBtn != null) {
             // Keeps the box above the back button by using twice its screen height as the bottom
@@ -131,11 +131,11 @@ public class SquadBox : MonoBehaviour {
             scrBottomLeft.y = backBtn.transform.position.y * 2;
         }
 
-        posTopRight = main.ScreenToWorldPoint(scrTopRight);
-        posBottomLeft = main.ScreenToWorldPoint(scrBottomLeft);
+        posTopRight = cam.ScreenToWorldPoint(scrTopRight);
+        posBottomLeft = cam.ScreenToWorldPoint(scrBottomLeft);
         posBottomLeft.x += marginLeft;
         // The bottom-left corner is recomputed in screen space so it includes marginLeft.
-        scrBottomLeft = main.WorldToScreenPoint(posBottomLeft);
+        scrBottomLeft = cam.WorldToScreenPoint(posBottomLeft);
 
         if (colType == ColType.Fill) {
             float w = posTopRight.x - posBottomLeft.x;
@@ -145,7 +145,7 @@ public class SquadBox : MonoBehaviour {
             cols = Mathf.FloorToInt(w / unitWidth);
         } else {
             posTopRight.x = posBottomLeft.x + paddingHor*2 + cols*unitWidth;
-            scrTopRight = main.WorldToScreenPoint(posTopRight);
+            scrTopRight = cam.WorldToScreenPoint(posTopRight);
         }
 
         Vector3 lp = transform.InverseTransformPoint(posBottomLeft);
