@@ -212,6 +212,6 @@ public class Dialog : DialogBase
 
 	public void OnInputValueChanged()
 	{
-		inputOkBtn.interactable = (inputEmptyValid ? true : inputField.text.Trim().Length > 0);
+		inputOkBtn.interactable = inputEmptyValid || inputField.text.Trim().Length > 0;
 	}
 }

@@ -31,7 +31,7 @@ public class FbItem : MonoBehaviour
 			fightBtn.gameObject.SetActive(false);
 			visitBtn.gameObject.SetActive(false);
 			// My name
-			FB.API(string.Format("/me?fields=name"), HttpMethod.GET, MeCallback);
+			FB.API("/me?fields=name", HttpMethod.GET, MeCallback);
 		} else {
 			fightBtn.gameObject.SetActive(true);
 			visitBtn.gameObject.SetActive(true);

@@ -69,7 +69,7 @@ public class Lobby : MonoBehaviour
 
 	void Start()
 	{
-		Global.instance.PlayBgm(BGM.Expe, true); ;
+		Global.instance.PlayBgm(BGM.Expe, true);
 
 
 		msgTxt.text = null;

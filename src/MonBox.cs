@@ -389,7 +389,7 @@ public class MonBox : MonoBehaviour {
         }
     }
     /// <summary>
-    /// pos: local posotion
+    /// pos: local position
     /// </summary>
     BoxUnit NewBoxUnit(UnitDesc desc, Vector3 pos) {
         BoxUnit bu = Instantiate(preBoxUnit, transform);
@@ -404,7 +404,7 @@ public class MonBox : MonoBehaviour {
         return bu;
     }
     /// <summary>
-    /// pos: global posotion
+    /// pos: global position
     /// </summary>
     public BoxUnit AddBoxUnit(long id, Vector3 pos) {
         foreach (UnitDesc desc in unitList) {
@@ -559,14 +559,13 @@ public class MonBox : MonoBehaviour {
         // Local data changes only after the server accepts the request.
         if (www.error == null) {
             // remove from db
-            List<UnitDesc> l = unitList;
-            for (int i = 0; i < l.Count; i++) {
-                if (l[i].id == unitSelected.id) {
-                    l.RemoveAt(i);
+            for (int i = 0; i < unitList.Count; i++) {
+                if (unitList[i].id == unitSelected.id) {
+                    unitList.RemoveAt(i);
                     break;
                 }
             }
-            DataManager.SaveMonBox(l);
+            DataManager.SaveMonBox(unitList);
             // clear gameObject
             BoxUnit boxUnit = unitSelected.GetComponentInParent<BoxUnit>();
             Reset();

@@ -482,7 +482,7 @@ public class SquadBox : MonoBehaviour {
         if (toPos.y < 0){
             toPos.y = toPos.y / 2;
         } else if (toPos.y > scrollMaxY) {
-            toPos.y = toPos.y - (((toPos.y - scrollMaxY) / 2));
+            toPos.y = toPos.y - (toPos.y - scrollMaxY) / 2;
         }
 
         // The velocity is a decaying sum of the frame deltas and is used for the fling on release.
@@ -662,9 +662,7 @@ public class SquadBox : MonoBehaviour {
     }
 
     bool CanAddToSquad() {
-        bool canAdd = squadIdList.Count < 20;
-
-        return canAdd;
+        return squadIdList.Count < 20;
     }
 
     void RefreshCountMsg() {

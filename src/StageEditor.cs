@@ -337,8 +337,7 @@ public class StageEditor : MonoBehaviour {
 	}
 
 	bool CanAddToTeam() {
-		var allowed = teamCount < 20;
-		return allowed;
+		return teamCount < 20;
 	}
 
 	void RefreshCount() {

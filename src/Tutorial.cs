@@ -148,7 +148,7 @@ public class Tutorial : MonoBehaviour {
 			var ud = new UnitDesc();
 			ud.id = res.m1;
 			ud.unitId = 1;
-			ud.trait = 256L;
+			ud.trait = Unit.traitPushy;
 			unitList.Add(ud);
 			ud = new UnitDesc();
 			ud.id = res.m2;

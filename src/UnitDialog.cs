@@ -36,11 +36,11 @@ public class UnitDialog : DialogBase
         // Traits come from two sources, bits of the trait mask and separate flags; output order
         // follows these checks, not the mask bits.
         var sb = new System.Text.StringBuilder();
-        if ((unit.trait & 1L) != 0) AppendToSb(sb, lang.aggressive);
-        if ((unit.trait & 2L) != 0) AppendToSb(sb, lang.awareness);
-        if ((unit.trait & 256L) != 0) AppendToSb(sb, lang.pushy);
-        if ((unit.trait & 512L) != 0) AppendToSb(sb, lang.icy);
-        if ((unit.trait & 1024L) != 0) AppendToSb(sb, lang.disarm);
+        if ((unit.trait & Unit.traitAggressive) != 0) AppendToSb(sb, lang.aggressive);
+        if ((unit.trait & Unit.traitAwareness) != 0) AppendToSb(sb, lang.awareness);
+        if ((unit.trait & Unit.traitPushy) != 0) AppendToSb(sb, lang.pushy);
+        if ((unit.trait & Unit.traitIcy) != 0) AppendToSb(sb, lang.icy);
+        if ((unit.trait & Unit.traitDisarm) != 0) AppendToSb(sb, lang.disarm);
         if (unit.stealth) AppendToSb(sb, lang.stealth);
         if (unit.critical) AppendToSb(sb, lang.critical);
         if (unit.block) AppendToSb(sb, lang.block);
@@ -69,7 +69,7 @@ public class UnitDialog : DialogBase
         public string str;
         public string con;
         public string dex;
-        public string @intel;
+        public string intel;
 
         public string aggressive;
         public string awareness;

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 5 to 7: squad, monster box, formation. The tests share one account and leave it with two
+/// Squad, monster box, formation. The tests share one account and leave it with two
 /// units in the squad and the formation; releasing gets an account of its own.
 /// </summary>
 [Collection("engine")]

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 4, the scan screen. The server owns the scan and its waits, so each test starts its own
+/// The scan screen. The server owns the scan and its waits, so each test starts its own
 /// account; the catch roll comes from the server's seed: seed 3 catches, seed 7 lets the unit escape.
 /// </summary>
 [Collection("engine")]
